@@ -111,7 +111,9 @@ public class WebGateway {
 			// Opening this HKLM key for writing throws SecurityException without admin rights,
 			// which exits with code 1; any other error only shows a message and the panel carries
 			// on.
-			rk = rk.OpenSubKey(path,true);
+			using(rk){
+				rk.OpenSubKey(path,true)?.Close();
+			}
 		}catch(SecurityException){
 			MessageBox.Show("Please run as administrator");
 			Environment.Exit(1);
@@ -138,6 +140,7 @@ public class WebGateway {
             output = r.ReadToEnd();
             r.Close();
             p.WaitForExit();
+            p.Dispose();
         }else{
             using(Process p = new Process()){
                 p.StartInfo.FileName = command;
